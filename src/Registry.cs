@@ -9,8 +9,6 @@ using UnityEngine;
 
 namespace OmniConsole
 {
-    public enum Category { Item, Denizen, Prop, Entity, Object }
-
     /// <summary>
     /// Once registered, an entry's key is unique within byKey.
     /// </summary>
