@@ -21,6 +21,7 @@ public abstract class PluginTest
         SampleRun.Start();
         Frames(31);
         Run("cheats true");
+        Capture(Registry.EnsureBuilt);
     }
 
     /// <summary>Loads the plugin anew, as the loader does, with this config file (null: no file).</summary>
