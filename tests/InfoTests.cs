@@ -42,15 +42,15 @@ public class InfoTests : PluginTest
         File.Delete(path);
         Assert.Equal("Wrote full list to: " + path + "\n", Run("dumpspawnables"));
         string text = File.ReadAllText(path);
-        Assert.StartsWith("OmniConsole spawnables (11)", text);
-        Assert.Contains("==== Prop ====\n" + "barrel".PadRight(48) + "level: Level Silo\n" + "crate".PadRight(48) + "prefab\n", text);
+        Assert.StartsWith("OmniConsole spawnables (18)", text);
+        Assert.Contains("==== Prop ====\n" + "barrel".PadRight(48) + "level: Level Silo\n" + "bucket".PadRight(48) + "prefab\n", text);
     }
 
     [Fact]
     public void RescanFindsNewAssets()
     {
         GameObject lamp = new GameObject("Lamp").MarkAsset();
-        try { Assert.EndsWith("Rescanned: Denizen: 4, Item: 3, Prop: 2, Entity: 1, Object: 2\n", Run("rescan")); }
+        try { Assert.EndsWith("Rescanned: Denizen: 4, Item: 6, Prop: 6, Entity: 1, Object: 2\n", Run("rescan")); }
         finally { Object.Destroy(lamp); Registry.Build(); }
     }
 

@@ -55,7 +55,7 @@ public class PluginTests : PluginTest
     public void ReadyIsPrintedTwoSecondsAfterTheRunStarts()
     {
         Assert.DoesNotContain("OmniConsole ready", Frames(60));
-        Assert.Contains("OmniConsole ready - Denizen: 4, Item: 3, Prop: 2, Entity: 1, Object: 1.", Frames(90));
+        Assert.Contains("OmniConsole ready - Denizen: 4, Item: 6, Prop: 6, Entity: 1, Object: 1.", Frames(90));
     }
 
     [Fact]

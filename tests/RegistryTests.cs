@@ -11,9 +11,10 @@ public class RegistryTests : PluginTest
     [Fact]
     public void EachSourceGivesItsEntriesTheirCategory()
     {
-        Assert.Equal("barrel Prop Level Silo embedded, crab Denizen Level Silo embedded, crate Prop prefab, flare Item game entity list, "
-                   + "piton Item asset database, rat Denizen game entity list, rat_king Denizen asset database, rope_coil Item asset database, "
-                   + "spark_fx Object prefab, teeth Denizen asset database, vent Entity game entity list",
+        Assert.Equal("barrel Prop Level Silo embedded, battery Item asset database, bucket Prop prefab, chalk Item asset database, "
+                   + "crab Denizen Level Silo embedded, crate Prop prefab, flare Item game entity list, ladder Prop prefab, lantern Item asset database, "
+                   + "piton Item asset database, plank Prop prefab, rat Denizen game entity list, rat_king Denizen asset database, rope_coil Item asset database, "
+                   + "spark_fx Object prefab, teeth Denizen asset database, toolbox Prop prefab, vent Entity game entity list",
             string.Join(", ", Registry.All.OrderBy(e => e.key).Select(e => e.key + " " + e.category + " " + e.source + (e.embedded ? " embedded" : ""))));
         Assert.Equal("Wrapper", Registry.Find("crab", null, out _).prefab.name);
     }
@@ -58,7 +59,7 @@ public class RegistryTests : PluginTest
     {
         Assert.Equal(new[] { "rat", "rat_king", "crate" }, Registry.Search("RAT", null).Select(e => e.key));
         Assert.Equal(new[] { "crab", "barrel" }, Registry.Search("level silo", null).Select(e => e.key));
-        Assert.Equal(11, Registry.Search("", null).Count);
+        Assert.Equal(18, Registry.Search("", null).Count);
     }
 
     [Fact]

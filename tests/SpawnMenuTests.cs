@@ -69,27 +69,17 @@ public class SpawnMenuTests : PluginTest, IDisposable
         Click("omni_search");
         Type("rat");
         Assert.Equal(new[] { "rat", "rat_king", "crate" }, Rows);
-        Assert.Contains(GUI.drawn, c => c.text == "3 results     Denizen: 4, Item: 3, Prop: 2, Entity: 1, Object: 1");
+        Assert.Contains(GUI.drawn, c => c.text == "3 results     Denizen: 4, Item: 6, Prop: 6, Entity: 1, Object: 1");
         Press(KeyCode.Backspace);
         Press(KeyCode.Backspace);
         Press(KeyCode.Backspace);
         Click("Items");
-        Assert.Equal(new[] { "flare", "piton", "rope_coil" }, Rows);
-        GameObject[] junk = Enumerable.Range(0, 10).Select(i => new GameObject("Junk " + i).MarkAsset()).ToArray();
-        try
-        {
-            Click("All");
-            Click("Rescan");
-            Assert.Equal("crab", Rows[0]);
-            Mouse(EventType.ScrollWheel, 400f, 400f, 3f);
-            Frames(1);
-            Assert.Equal("rat_king", Rows[0]);
-        }
-        finally
-        {
-            foreach (GameObject g in junk) Object.Destroy(g);
-            Click("Rescan");
-        }
+        Assert.Equal(new[] { "battery", "chalk", "flare", "lantern", "piton", "rope_coil" }, Rows);
+        Click("All");
+        Assert.Equal("crab", Rows[0]);
+        Mouse(EventType.ScrollWheel, 400f, 400f, 3f);
+        Frames(1);
+        Assert.Equal("rat_king", Rows[0]);
     }
 
     [Fact]

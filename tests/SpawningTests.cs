@@ -51,8 +51,8 @@ public class SpawningTests : PluginTest
         Assert.Equal(new[] { "Flare", "Flare", "Piton" }, Inventory.instance.items.Select(i => i.itemName));
         Assert.Contains("Nothing called 'rat' in Item.", Run("give rat"));
         Inventory.instance.ClearInventory();
-        Assert.Equal("Gave 3 items.\n", Run("giveall"));
-        Assert.Equal(3, Inventory.instance.items.Count);
+        Assert.Equal("Gave 6 items.\n", Run("giveall"));
+        Assert.Equal(6, Inventory.instance.items.Count);
     }
 
     [Fact]

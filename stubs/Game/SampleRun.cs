@@ -96,9 +96,10 @@ public static class SampleRun
         db.denizenPrefabs.Add(Box(Prefab("Rat", null, typeof(Denizen), typeof(Rigidbody), typeof(Animator)), Vector3.zero, new Vector3(0.5f, 0.4f, 0.8f)));
         db.denizenPrefabs.Add(Box(Prefab("Rat King", null, typeof(Denizen)), Vector3.zero, new Vector3(1f, 1f, 1.5f)));
         db.denizenPrefabs.Add(Box(Prefab("Teeth", null, typeof(DEN_Teeth)), Vector3.zero, new Vector3(1f, 2f, 1f)));
-        db.itemPrefabs.AddRange(new[] { Item("Flare"), Item("Piton"), Item("Rope Coil") });
+        db.itemPrefabs.AddRange(new[] { Item("Flare"), Item("Piton"), Item("Rope Coil"), Item("Battery"), Item("Chalk"), Item("Lantern") });
         db.entityPrefabs.Add(Prefab("Vent", null, typeof(GameEntity)));
         Box(Prefab("Crate", null, typeof(CL_Prop), typeof(Rigidbody)), Vector3.zero, Vector3.one);
+        foreach (string prop in new[] { "Ladder", "Plank", "Toolbox", "Bucket" }) Box(Prefab(prop, null, typeof(CL_Prop)), Vector3.zero, Vector3.one);
         Prefab("Spark FX", null, typeof(Renderer)).GetComponent<Renderer>().localBounds = new Bounds(Vector3.zero, new Vector3(0.3f, 0.3f, 0.3f));
         Prefab("HUD Canvas", null, typeof(RectTransform));
 
