@@ -915,9 +915,9 @@ namespace OmniConsole
             int times;
             if (args.Length < 2 || !int.TryParse(args[0], out times)) { CommandConsole.Log("Usage: repeat [times] [command...]"); return; }
             // The count is clamped to 1..200. The same command text runs each time, so "repeat 3
-            // spawn rat 2" spawns 6 rats.
+            // spawn rat 2" spawns 6 rats. An argument with a space is quoted again so it stays one.
             times = Mathf.Clamp(times, 1, 200);
-            string cmd = Joined(args, 1);
+            string cmd = string.Join(" ", args.Skip(1).Select(a => a.Contains(" ") ? "\"" + a + "\"" : a).ToArray());
             for (int i = 0; i < times; i++) CommandConsole.instance.ExecuteCommand(cmd, false);
         }
     }

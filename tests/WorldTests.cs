@@ -38,6 +38,8 @@ public class WorldTests : PluginTest
     {
         Run("repeat 3 spawnhere rat");
         Assert.Equal(5, Live("Rat").Length);
+        Run("repeat 2 spawnhere \"rat king\"");
+        Assert.Equal((5, 2), (Live("Rat").Length, Live("Rat King").Length));
         Assert.Equal("Usage: repeat [times] [command...]\n", Run("repeat x echo"));
         Assert.Equal("a b\n", Run("echo a  \"b\""));
     }
