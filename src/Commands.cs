@@ -497,7 +497,7 @@ namespace OmniConsole
         {
             string filter = args.Length > 0 ? args[0].ToLowerInvariant() : null;
             var sb = new StringBuilder();
-            sb.AppendLine("<color=#9cf>==== OmniConsole 1.0.1 ====</color>  (" + Registry.Summary() + ")");
+            sb.AppendLine("<color=#9cf>==== " + Plugin.NAME + " " + Plugin.VERSION + " ====</color>  (" + Registry.Summary() + ")");
             if (!CommandConsole.cheatsEnabled)
                 sb.AppendLine("<color=yellow>Most commands are cheats: type 'cheats' first (disables stat saving, like vanilla).</color>");
 
